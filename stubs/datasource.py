@@ -17,8 +17,9 @@ port, token, factories_path = int(sys.argv[1]), sys.argv[2], sys.argv[3]
 class Handler(BaseHTTPRequestHandler):
     def do_POST(self):
         self.rfile.read(int(self.headers.get("Content-Length") or 0))
-        if urlsplit(self.path).path != "/api/factory/get/all":
-            status, body = 404, {"message": "No such resource: " + urlsplit(self.path).path, "success": False}
+        path = urlsplit(self.path).path
+        if path != "/api/factory/get/all":
+            status, body = 404, {"message": "No such resource: " + path, "success": False}
         elif self.headers.get("Authorization") != "Bearer " + token:
             status, body = 401, {"message": "Invalid access token", "success": False}
         else:
