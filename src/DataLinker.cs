@@ -100,7 +100,14 @@ namespace LorlaDor
 
                 JsonDeserializer deserial = new JsonDeserializer();
 
-                ApiResult = deserial.Deserialize<ApiResponse>(response);
+                // An empty or non-JSON error body leaves the failed result without a message.
+                try
+                {
+                    ApiResult = deserial.Deserialize<ApiResponse>(response) ?? ApiResult;
+                }
+                catch (Exception)
+                {
+                }
 
                 ApiResult.success = false;
             }

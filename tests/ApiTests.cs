@@ -81,6 +81,8 @@ namespace LorlaDor.Tests
 
             Assert.False(result.success);
             Assert.Equal("Invalid access token", result.message);
+            // The stand-in answers HEAD with a bodiless 501.
+            Assert.False(rq.Execute<List<Factory>>(new RestRequest("/api/factory/get/all", Method.HEAD)).success);
         }
 
         [Fact]
