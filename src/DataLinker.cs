@@ -140,11 +140,25 @@ namespace LorlaDor
 
             IRestResponse response = client.Execute(request);
 
+            // Transport-level failures are rethrown wrapped, as in Execute.
+            if (response.ErrorException != null)
+            {
+                const string message = "Error retrieving response. Check inner details for more info.";
+                throw new ApplicationException(message, response.ErrorException);
+            }
+
             JsonDeserializer deserial = new JsonDeserializer();
 
             // The body is always deserialized as ApiResponse, even on OK, so message comes from
-            // the server; success is then overwritten from the status code.
-            ApiResult = deserial.Deserialize<ApiResponse>(response);
+            // the server; success is then overwritten from the status code. An empty or non-JSON
+            // body leaves the result without a message.
+            try
+            {
+                ApiResult = deserial.Deserialize<ApiResponse>(response) ?? ApiResult;
+            }
+            catch (Exception)
+            {
+            }
 
             if (response.StatusCode != System.Net.HttpStatusCode.OK)
             {

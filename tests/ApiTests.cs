@@ -92,6 +92,7 @@ namespace LorlaDor.Tests
 
             var error = Assert.Throws<ApplicationException>(() => rq.Execute<List<Factory>>(new RestRequest("/api/factory/get/all", Method.POST)));
             Assert.NotNull(error.InnerException);
+            Assert.Throws<ApplicationException>(() => rq.ExecuteNonResult(new RestRequest("/api/factory/get/all", Method.POST)));
         }
 
         [Fact]
@@ -103,6 +104,8 @@ namespace LorlaDor.Tests
 
             Assert.False(result.success);
             Assert.Equal("No such resource: /api/factory/delete", result.message);
+            // An OK body that is no ApiResponse object still makes a successful result.
+            Assert.True(rq.ExecuteNonResult(new RestRequest("/api/factory/get/all", Method.POST)).success);
         }
     }
 }
