@@ -89,8 +89,7 @@ namespace LorlaDor
             if (response.ErrorException != null)
             {
                 const string message = "Error retrieving response. Check inner details for more info.";
-                var QuarolixApiException = new ApplicationException(message, response.ErrorException);
-                throw QuarolixApiException;
+                throw new ApplicationException(message, response.ErrorException);
             }
             // A non-OK status still returns a result, with the error body read as ApiResponse and
             // success forced to false; only transport failures throw.
